@@ -4,6 +4,7 @@ using System.Xml;
 using com.Jallalia.MediaBridge.Plugin;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
+using ClientHandler = com.Jallalia.NetworkShared.PSocketClient;
 
 namespace com.Jallalia.MediaBridge
 {

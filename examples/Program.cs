@@ -1,0 +1,28 @@
+using System;
+
+namespace Examples
+{
+    /// <summary>
+    /// One short example per part: dvd and key (002 core), network (003).
+    /// </summary>
+    class Program
+    {
+        static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "dvd":
+                    CoreExample.Dvd(args[1], args.Length > 2 ? args[2] : null);
+                    return 0;
+                case "key":
+                    CoreExample.Key(args[1], args[2]);
+                    return 0;
+                case "network":
+                    NetworkExample.Run(int.Parse(args[1]));
+                    return 0;
+            }
+            Console.WriteLine("usage: Examples.exe dvd CATALOGUE.xml [IMAGE_FOLDER] | key NAME KEY | network PORT");
+            return 1;
+        }
+    }
+}
