@@ -3,7 +3,7 @@ using System;
 namespace Examples
 {
     /// <summary>
-    /// One short example per part: dvd and key (002 core), network (003).
+    /// One short example per part: dvd and key (002 core), network (003), jrmc (001).
     /// </summary>
     class Program
     {
@@ -20,8 +20,11 @@ namespace Examples
                 case "network":
                     NetworkExample.Run(int.Parse(args[1]));
                     return 0;
+                case "jrmc":
+                    JRMCExample.Run(args.Length > 1 ? args[1] : "J River Media Center 18");
+                    return 0;
             }
-            Console.WriteLine("usage: Examples.exe dvd CATALOGUE.xml [IMAGE_FOLDER] | key NAME KEY | network PORT");
+            Console.WriteLine("usage: Examples.exe dvd CATALOGUE.xml [IMAGE_FOLDER] | key NAME KEY | network PORT | jrmc [PLUGIN NAME]");
             return 1;
         }
     }

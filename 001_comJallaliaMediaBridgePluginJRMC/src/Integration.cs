@@ -143,7 +143,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 
         public string GetAlbumCover(ImageSize size)
         {
-            return File.GetImageFile(size);
+            return File.GetImageFile((MediaJukebox.MJImageFileFlags)size);
         }
 
         public string AlbumCover
@@ -165,16 +165,29 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
         private MediaJukebox.MJAutomation jrmc;
         private IntPtr hwndToClose;
         private Process startedProcess;
+        private bool alwaysWait = false;
         private bool showNodeAll = false;
         private JRMCConfigControl config;
         private string m_AlbumViewName = @"Media Library\Audio\Album";
         private string m_ArtistViewName = @"Media Library\Audio\Artist/Album";
         private string m_GenresViewName = @"Media Library\Audio\Genre";
 
+        /// <summary>
+        /// The setter persists the value to the registry immediately, as 1 or 0.
+        /// </summary>
         public bool AlwaysWait
         {
-            get;
-            set;
+            get
+            {
+                return alwaysWait;
+            }
+            set
+            {
+                alwaysWait = value;
+                RegistryKey mp3tk = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
+                mp3tk.SetValue(STR_JRMCAlwaysWait, alwaysWait ? 1 : 0);
+                mp3tk.Close();
+            }
         }
 
         /// <summary>
@@ -206,7 +219,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
         public JRMCPlugin()
         {
             RegistryKey mp3tk = Registry.CurrentUser.OpenSubKey(MBSettings.Instance.RegistryRoot);
-            this.AlwaysWait = ((int)mp3tk.GetValue(STR_JRMCAlwaysWait, 0) == 1);
+            alwaysWait = ((int)mp3tk.GetValue(STR_JRMCAlwaysWait, 0) == 1);
             showNodeAll = ((int)mp3tk.GetValue(STR_JRMCShowNodeAll, 0) == 1);
             _UseServerIfAvailable = ((int)mp3tk.GetValue(STR_JRMCUseServer, 0) == 1);
         }
