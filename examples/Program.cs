@@ -1,9 +1,10 @@
 using System;
+using System.Linq;
 
 namespace Examples
 {
     /// <summary>
-    /// One short example per part: dvd and key (002 core), network (003), jrmc (001).
+    /// One short example per part: dvd and key (002 core), network (003), jrmc (001), mce (004).
     /// </summary>
     class Program
     {
@@ -23,8 +24,11 @@ namespace Examples
                 case "jrmc":
                     JRMCExample.Run(args.Length > 1 ? args[1] : "J River Media Center 18");
                     return 0;
+                case "mce":
+                    MediaCenterExample.Run(args.Skip(1).ToArray());
+                    return 0;
             }
-            Console.WriteLine("usage: Examples.exe dvd CATALOGUE.xml [IMAGE_FOLDER] | key NAME KEY | network PORT | jrmc [PLUGIN NAME]");
+            Console.WriteLine("usage: Examples.exe dvd CATALOGUE.xml [IMAGE_FOLDER] | key NAME KEY | network PORT | jrmc [PLUGIN NAME] | mce FILE...");
             return 1;
         }
     }

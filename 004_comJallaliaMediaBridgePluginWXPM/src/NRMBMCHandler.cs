@@ -161,6 +161,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
         void IAddInModule.Uninitialize()
         {
             RemotingServices.Disconnect(handler);
+            running = false;
         }
 
         void IAddInEntryPoint.Launch(AddInHost host)
