@@ -236,12 +236,12 @@ namespace MediaJukebox
         /// </summary>
         public void Play(int index)
         {
-            MJZoneAutomation zone = player.ActiveZone;
-            zone.GetCurPlaylist().RemoveAllFiles();
+            IMJCurPlaylistAutomation queue = player.ActiveZone.GetCurPlaylist();
+            queue.RemoveAllFiles();
             foreach (IMJFileAutomation file in files)
-                zone.GetCurPlaylist().AddFile(file.Filename, zone.GetCurPlaylist().GetNumberFiles());
-            zone.GetCurPlaylist().Position = index;
-            zone.GetPlayback().Play();
+                queue.AddFile(file.Filename, queue.GetNumberFiles());
+            queue.Position = index;
+            player.ActiveZone.GetPlayback().Play();
         }
     }
 
