@@ -179,10 +179,11 @@ namespace com.Jallalia.NetworkShared
 						{
 							using(BinaryReader b = new BinaryReader(payloadMs))
 							{
-								// The request is a 32-bit length followed by that many characters;
-								// a request starting with C asks for the server's details.
+								// The request is a 32-bit length followed by that many characters,
+								// at most what the buffer holds; a request starting with C asks for
+								// the server's details.
 								int length = b.ReadInt32();
-								char[] data = b.ReadChars(length);
+								char[] data = b.ReadChars(Math.Min(length, (int)(payloadMs.Length - payloadMs.Position)));
 								string inPayload = new string(data);
 								Console.WriteLine(inPayload);
 								if (data[0]=='C')
