@@ -92,11 +92,14 @@ namespace com.Jallalia.MediaBridge.Tests
         [InlineData("J River Media Center 11", @"Media Center 11\Installer", "Install Directory", "Media Center.exe")]
         [InlineData("J River Media Jukebox 14", @"Media Jukebox 14\Installer", "Install Directory", "Media Jukebox 14.exe")]
         [InlineData("J River Media Center 10", @"Media Jukebox", "MiniSkinConfigFile", "Media Jukebox.exe")]
-        public void InitializeStartsTheInstalledPlayer(string name, string key, string value, string exe)
+        [InlineData("J River Media Center 10", @"Media Jukebox", "MiniSkinConfigFile", "Media Jukebox.exe", "Mini.xml")]
+        public void InitializeStartsTheInstalledPlayer(string name, string key, string value, string exe, string skinFile = null)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             string skins = Path.Combine(dir, "Skins", "Mini");
             Directory.CreateDirectory(skins);
+            if (skinFile != null)
+                File.WriteAllText(skins = Path.Combine(skins, skinFile), "");
             string player = Path.Combine(dir, exe);
             File.WriteAllText(player, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/started\"\nexec sleep 5\n");
             Process.Start("chmod", "+x \"" + player + "\"").WaitForExit();

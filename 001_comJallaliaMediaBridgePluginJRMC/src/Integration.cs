@@ -222,6 +222,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
             alwaysWait = ((int)mp3tk.GetValue(STR_JRMCAlwaysWait, 0) == 1);
             showNodeAll = ((int)mp3tk.GetValue(STR_JRMCShowNodeAll, 0) == 1);
             _UseServerIfAvailable = ((int)mp3tk.GetValue(STR_JRMCUseServer, 0) == 1);
+            mp3tk.Close();
         }
 
         public void RefreshCache()

@@ -56,7 +56,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
             if (String.IsNullOrEmpty(SkinDir))
                 return null;
             
-            DirectoryInfo dir = new DirectoryInfo(SkinDir);
+            DirectoryInfo dir = File.Exists(SkinDir) ? new FileInfo(SkinDir).Directory : new DirectoryInfo(SkinDir);
             return GetExePath(dir,"Media Jukebox.exe");
         }
 
