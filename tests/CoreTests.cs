@@ -63,11 +63,12 @@ namespace com.Jallalia.MediaBridge.Tests
             for (int i = 1; i <= 12; i++)
                 actors += "<Actor><FirstName>F" + i + "</FirstName><LastName>L</LastName></Actor>";
             DVDEntryMBItem item = Item(TempDir(), "<DVD><ID>7</ID><SortTitle>Alpha</SortTitle><Notes>none</Notes>"
-                + "<Credits><Credit><CreditSubtype>Director</CreditSubtype><FirstName>Eli</FirstName><LastName>Moss</LastName></Credit></Credits>"
+                + "<Credits><Credit><FirstName>No</FirstName></Credit><Credit><CreditSubtype>Director</CreditSubtype><FirstName>Eli</FirstName><LastName>Moss</LastName></Credit></Credits>"
                 + "<Actors>" + actors + "</Actors></DVD>");
 
             Assert.Equal("Alpha", item.Filename);
             Assert.Null(item.AlbumCover);
+            Assert.Equal(0, item.Duration);
             Assert.Equal("Eli Moss", item["Director"]);
             string cast = item["Cast"];
             Assert.Equal(10, cast.Split(',').Length);

@@ -139,7 +139,7 @@ namespace com.Jallalia.MediaBridge {
 				XmlNode subnode = credit.Attributes.GetNamedItem("CreditSubtype");
 				if (subnode != null) {
 					// Ninjitsu Database
-					string subtitle = subnode.Value;
+					string subtitle = TextOf(subnode);
 					if (!String.IsNullOrEmpty(subtitle) && subtitle.ToLower().Equals("director")) {
 						return String.Format("{0} {1}",
 							TextOf(credit.Attributes.GetNamedItem("FirstName")),
@@ -149,7 +149,7 @@ namespace com.Jallalia.MediaBridge {
 				else {
 					// OpenDDB Database
 					subnode = credit.SelectSingleNode("CreditSubtype/text()");
-					string subtitle = subnode.Value;
+					string subtitle = TextOf(subnode);
 					if (subtitle.ToLower().Equals("director")) {
 						return String.Format("{0} {1}",
 							TextOf(credit.SelectSingleNode("FirstName/text()")),
@@ -219,6 +219,8 @@ namespace com.Jallalia.MediaBridge {
 		private string GetFeatures() {
 			StringBuilder outString = new StringBuilder();
 			XmlNode featureNode = node.SelectSingleNode("Features");
+			if (featureNode == null)
+				return "";
 			bool firstValueFound = false;
 			foreach (XmlNode featureValueNode in featureNode.ChildNodes) {
 				// Only children whose text is exactly "True" and whose element name
@@ -336,8 +338,10 @@ namespace com.Jallalia.MediaBridge {
 		public long Duration {
 			get {
 				// Minutes are converted to seconds: 95 becomes 5700. Missing or non-numeric text
-				// makes Convert.ToInt32 throw, and nothing here catches it.
-				return Convert.ToInt32(TextOf(node.SelectSingleNode("RunningTime/text()"))) * 60;
+				// gives 0.
+				int minutes;
+				Int32.TryParse(TextOf(node.SelectSingleNode("RunningTime/text()")), out minutes);
+				return minutes * 60;
 			}
 		}
 
