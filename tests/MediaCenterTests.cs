@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Remoting;
 using System.Threading;
+using System.Threading.Tasks;
 using com.Jallalia.MediaBridge.Plugin.WXPMCE;
 using Examples;
 using Microsoft.MediaCenter.AddIn;
@@ -102,10 +103,16 @@ namespace com.Jallalia.MediaBridge.Tests
         }
 
         [Fact]
-        public void VolumeStepsTheHostMixerToTheTarget()
+        public async Task VolumeStepsTheHostMixerToTheTargetOrItsEnd()
         {
             handler.Volume = 60;
             Assert.Equal(60, fixture.Host.AudioMixer.Volume);
+            foreach (int target in new[] { 150, -5 })
+            {
+                Task set = Task.Run(() => handler.Volume = target);
+                Assert.Same(set, await Task.WhenAny(set, Task.Delay(10000)));
+            }
+            Assert.Equal(0, handler.Volume);
             handler.Volume = 20;
             Assert.Equal(20, handler.Volume);
         }

@@ -64,6 +64,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
                         while (current < target)
                         {
                             audioMixer.VolumeUp();
+                            if (audioMixer.Volume == current) break;
                             current = audioMixer.Volume;
                         }
                     }
@@ -72,6 +73,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
                         while (current > target)
                         {
                             audioMixer.VolumeDown();
+                            if (audioMixer.Volume == current) break;
                             current = audioMixer.Volume;
                         }
                     }
@@ -103,7 +105,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
                         if (type == AudioMediaType &&
                             mx != null &&
                             mx.IsFullScreen &&
-                            !MediaProperties.MediaType.Equals("Audio"))
+                            !mx.MediaMetadata[MediaProperties.MediaType].Equals("Audio"))
                         {
                             mcHost.HostControl.NavigateToPage(PageId.Start, null);
                         }
@@ -160,7 +162,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 
         void IAddInModule.Uninitialize()
         {
-            RemotingServices.Disconnect(handler);
+            if (handler != null) RemotingServices.Disconnect(handler);
+            if (channel != null) ChannelServices.UnregisterChannel(channel);
             running = false;
         }
 

@@ -24,15 +24,15 @@ namespace Microsoft.MediaCenter.Extensibility
     }
 
     /// <summary>
-    /// The media type of what plays now, as its name; "" before anything has played.
+    /// The names of the entries of MediaExperience.MediaMetadata.
     /// </summary>
     public static class MediaProperties
     {
-        public static string MediaType = "";
+        public const string MediaType = "MediaType";
     }
 
     /// <summary>
-    /// The host's volume, which moves one step at a time.
+    /// The host's volume, which moves one step at a time between 0 and 100.
     /// </summary>
     public class AudioMixer
     {
@@ -45,17 +45,27 @@ namespace Microsoft.MediaCenter.Extensibility
 
         public void VolumeUp()
         {
-            Volume++;
+            Volume = Math.Min(Volume + 1, 100);
         }
 
         public void VolumeDown()
         {
-            Volume--;
+            Volume = Math.Max(Volume - 1, 0);
         }
     }
 
     public class MediaExperience
     {
+        public MediaExperience(MediaType type)
+        {
+            MediaMetadata = new Dictionary<string, object> { { MediaProperties.MediaType, type.ToString() } };
+        }
+
+        /// <summary>
+        /// What plays, by MediaProperties name: its MediaType is the name of its type.
+        /// </summary>
+        public IDictionary<string, object> MediaMetadata { get; private set; }
+
         public bool IsFullScreen { get; private set; }
 
         public void GoToFullScreen()
@@ -107,8 +117,7 @@ namespace Microsoft.MediaCenter.Extensibility
         public bool PlayMedia(MediaType type, object media, bool add)
         {
             Log.Add(String.Format("play {0} {1}{2}", type, media, add ? " (add)" : ""));
-            host.CurrentExperience = new MediaExperience();
-            MediaProperties.MediaType = type.ToString();
+            host.CurrentExperience = new MediaExperience(type);
             return true;
         }
 
