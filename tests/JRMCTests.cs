@@ -118,6 +118,21 @@ namespace com.Jallalia.MediaBridge.Tests
         }
 
         [Fact]
+        public void InitializeWithARemovedSkinFolderCreatesThePlayerObject()
+        {
+            using (RegistryKey installer = Registry.CurrentUser.CreateSubKey(@"Software\J. River\Media Jukebox"))
+                installer.SetValue("MiniSkinConfigFile", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Mini.xml"));
+            try
+            {
+                Assert.NotNull(Start("J River Media Center 10").JRMC);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\J. River");
+            }
+        }
+
+        [Fact]
         public void SlowStartupClosesWithKeepWaitingOrGiveUp()
         {
             foreach (DialogResult answer in new[] { DialogResult.OK, DialogResult.Cancel })

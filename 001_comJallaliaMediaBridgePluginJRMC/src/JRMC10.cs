@@ -25,7 +25,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
             String dirName = null;
             // Walks up from the skin config path toward the root until a folder holds the
             // executable.
-            while (dir != null && dir.GetFiles(MJBExe).Length == 0)
+            while (dir != null && (!dir.Exists || dir.GetFiles(MJBExe).Length == 0))
                 dir = dir.Parent;
             if (dir == null)
                 return null;
