@@ -139,7 +139,7 @@ namespace com.Jallalia.MediaBridge {
 				XmlNode subnode = credit.Attributes.GetNamedItem("CreditSubtype");
 				if (subnode != null) {
 					// Ninjitsu Database
-					string subtitle = TextOf(subnode);
+					string subtitle = subnode.Value;
 					if (!String.IsNullOrEmpty(subtitle) && subtitle.ToLower().Equals("director")) {
 						return String.Format("{0} {1}",
 							TextOf(credit.Attributes.GetNamedItem("FirstName")),
