@@ -4,7 +4,8 @@ using System.Linq;
 namespace Examples
 {
     /// <summary>
-    /// One short example per part: dvd and key (002 core), network (003), jrmc (001), mce (004).
+    /// One short example per part: dvd and key (the core), network (the TCP server), jrmc (the
+    /// J. River plug-in), mce (the Media Center add-in).
     /// </summary>
     class Program
     {
