@@ -184,9 +184,9 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
             set
             {
                 alwaysWait = value;
-                RegistryKey mp3tk = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
-                mp3tk.SetValue(STR_JRMCAlwaysWait, alwaysWait ? 1 : 0);
-                mp3tk.Close();
+                RegistryKey settingsKey = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
+                settingsKey.SetValue(STR_JRMCAlwaysWait, alwaysWait ? 1 : 0);
+                settingsKey.Close();
             }
         }
 
@@ -202,9 +202,9 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
             set
             {
                 showNodeAll = value;
-                RegistryKey mp3tk = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
-                mp3tk.SetValue(STR_JRMCShowNodeAll, showNodeAll ? 1 : 0);
-                mp3tk.Close();
+                RegistryKey settingsKey = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
+                settingsKey.SetValue(STR_JRMCShowNodeAll, showNodeAll ? 1 : 0);
+                settingsKey.Close();
             }
         }
 
@@ -218,11 +218,11 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
         /// </summary>
         public JRMCPlugin()
         {
-            RegistryKey mp3tk = Registry.CurrentUser.OpenSubKey(MBSettings.Instance.RegistryRoot);
-            alwaysWait = ((int)mp3tk.GetValue(STR_JRMCAlwaysWait, 0) == 1);
-            showNodeAll = ((int)mp3tk.GetValue(STR_JRMCShowNodeAll, 0) == 1);
-            _UseServerIfAvailable = ((int)mp3tk.GetValue(STR_JRMCUseServer, 0) == 1);
-            mp3tk.Close();
+            RegistryKey settingsKey = Registry.CurrentUser.OpenSubKey(MBSettings.Instance.RegistryRoot);
+            alwaysWait = ((int)settingsKey.GetValue(STR_JRMCAlwaysWait, 0) == 1);
+            showNodeAll = ((int)settingsKey.GetValue(STR_JRMCShowNodeAll, 0) == 1);
+            _UseServerIfAvailable = ((int)settingsKey.GetValue(STR_JRMCUseServer, 0) == 1);
+            settingsKey.Close();
         }
 
         public void RefreshCache()
@@ -420,9 +420,9 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
                                         // constructor reads the value back on the next load.
                                         if (win.AlwaysWait)
                                         {
-                                            RegistryKey mp3tk = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
-                                            mp3tk.SetValue(STR_JRMCAlwaysWait, 1);
-                                            mp3tk.Close();
+                                            RegistryKey settingsKey = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
+                                            settingsKey.SetValue(STR_JRMCAlwaysWait, 1);
+                                            settingsKey.Close();
                                         }
                                         timeWaited += step;
                                         switch (timeout)
@@ -560,9 +560,9 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
             set
             {
                 _UseServerIfAvailable = value;
-                RegistryKey mp3tk = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
-                mp3tk.SetValue(STR_JRMCUseServer, _UseServerIfAvailable ? 1 : 0);
-                mp3tk.Close();
+                RegistryKey settingsKey = Registry.CurrentUser.CreateSubKey(MBSettings.Instance.RegistryRoot);
+                settingsKey.SetValue(STR_JRMCUseServer, _UseServerIfAvailable ? 1 : 0);
+                settingsKey.Close();
             }
         }
 
