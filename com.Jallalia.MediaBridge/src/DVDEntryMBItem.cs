@@ -139,8 +139,8 @@ namespace com.Jallalia.MediaBridge {
 				XmlNode subnode = credit.Attributes.GetNamedItem("CreditSubtype");
 				if (subnode != null) {
 					// Ninjitsu Database
-					string subtitle = subnode.Value;
-					if (!String.IsNullOrEmpty(subtitle) && subtitle.ToLower().Equals("director")) {
+					string subtype = subnode.Value;
+					if (!String.IsNullOrEmpty(subtype) && subtype.ToLower().Equals("director")) {
 						return String.Format("{0} {1}",
 							TextOf(credit.Attributes.GetNamedItem("FirstName")),
 							TextOf(credit.Attributes.GetNamedItem("LastName")));
@@ -149,8 +149,8 @@ namespace com.Jallalia.MediaBridge {
 				else {
 					// OpenDDB Database
 					subnode = credit.SelectSingleNode("CreditSubtype/text()");
-					string subtitle = TextOf(subnode);
-					if (subtitle.ToLower().Equals("director")) {
+					string subtype = TextOf(subnode);
+					if (subtype.ToLower().Equals("director")) {
 						return String.Format("{0} {1}",
 							TextOf(credit.SelectSingleNode("FirstName/text()")),
 							TextOf(credit.SelectSingleNode("LastName/text()")));
