@@ -50,8 +50,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
             {
                 get
                 {
-                    AudioMixer audioMixer = mcHost.AudioMixer;
-                    return audioMixer.Volume;
+                    return mcHost.AudioMixer.Volume;
                 }
                 set
                 {
