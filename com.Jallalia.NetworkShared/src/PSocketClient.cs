@@ -38,7 +38,7 @@ namespace com.Jallalia.NetworkShared
 				{
 					// Built on first use and cached, so it keeps the endpoint even after the
 					// socket closes.
-					addr_string = IPAddress.Parse(((IPEndPoint)client.RemoteEndPoint).Address.ToString()) + ":" + ((IPEndPoint)client.RemoteEndPoint).Port.ToString();
+					addr_string = ((IPEndPoint)client.RemoteEndPoint).Address + ":" + ((IPEndPoint)client.RemoteEndPoint).Port.ToString();
 				}
 				return addr_string;
 			}

@@ -233,7 +233,7 @@ namespace com.Jallalia.NetworkShared
 					Socket rClient = listener.Accept();
 					rClient.ReceiveTimeout = 30000;
 					string addr = String.Format("{0}:{1}",
-						IPAddress.Parse(((IPEndPoint)rClient.RemoteEndPoint).Address.ToString()),
+						((IPEndPoint)rClient.RemoteEndPoint).Address,
 						((IPEndPoint)rClient.RemoteEndPoint).Port);
 					Trace.WriteLine(String.Format("Accepted connection from {0}",addr),"Network");
 
